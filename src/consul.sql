@@ -1,0 +1,17 @@
+CREATE DATABASE IF NOT EXISTS consul CHARACTER SET cp1251;
+USE consul;
+CREATE TABLE IF NOT EXISTS consuls (
+  Login VARCHAR(50) NOT NULL PRIMARY KEY,
+  Password VARCHAR(50) NOT NULL,
+  FName VARCHAR(50),
+  SName VARCHAR(50),
+  MName VARCHAR(50),
+  Identifier VARCHAR(50),
+  ProxyLocID INT
+);
+CREATE TABLE IF NOT EXISTS anketa (
+  barcode VARCHAR(50) NOT NULL PRIMARY KEY,
+  status INT,
+  Region_mvd INT,
+  photo LONGBLOB
+);
