@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Net;
 using MySqlConnector;
 using Xunit;
 
@@ -60,6 +61,19 @@ namespace SertService
             DataRow row = new Soap().GetConsulByLogin("t-consul", "secret").Tables[0].Rows[0];
             Assert.Equal(new object[] { "Ali", "Valiev", "Karimovich", "ID7", 42 }, row.ItemArray);
             Assert.Empty(new Soap().GetConsulByLogin("t-consul", "wrong").Tables[0].Rows);
+        }
+
+        [Fact]
+        public void HostAnswersSoapCallOfSoapAsmx()
+        {
+            Sql("DELETE FROM consuls WHERE Login=@key", "t-host");
+            Sql("INSERT INTO consuls VALUES (@key,'pw','Olim','Saidov','Botirovich','ID8',7)", "t-host");
+            var client = new WebClient();
+            client.Headers["Content-Type"] = "text/xml; charset=utf-8";
+            client.Headers["SOAPAction"] = "\"SertService/GetConsulByLogin\"";
+            string answer = client.UploadString("http://127.0.0.1:8080/Soap.asmx", "<Envelope xmlns=\"http://schemas.xmlsoap.org/soap/envelope/\"><Body>"
+                + "<GetConsulByLogin xmlns=\"SertService\"><user>t-host</user><password>pw</password></GetConsulByLogin></Body></Envelope>");
+            Assert.Contains("<Identifier>ID8</Identifier>", answer);
         }
 
         [Fact]
