@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SertService
 {
-    // Runs each web method against the real MariaDB that .ci/run sets up; each test makes its own rows.
+    // Runs each web method against the real MariaDB and the started service, as .ci/run sets them up; each test makes its own rows.
     public class SoapTests
     {
         private static object Sql(string query, string key)
