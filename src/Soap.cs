@@ -70,7 +70,8 @@ namespace SertService
             }
             catch (Exception e)
             {
-                MessageBox.Show("Нет доступа");
+                if (Environment.UserInteractive)
+                    MessageBox.Show("Нет доступа");
                 throw new Exception(e.Message);
             }
             finally
