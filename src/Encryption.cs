@@ -6,13 +6,12 @@ namespace SertService
 {
     public class Encryption
     {
-        private static string pinTypesHash(string value)
+        private static string getPasswordHash(string value)
         {
             // Read encoded password. Create memory stream for that encoded password.
             byte[] encodedPassword = Encoding.UTF8.GetBytes(value); // encode password to byte array
-            System.IO.Stream stringPassword = new System.IO.MemoryStream(encodedPassword); // and make stream from that array
-            string res = getHash(stringPassword);
-            return res;
+            System.IO.Stream passwordStream = new System.IO.MemoryStream(encodedPassword); // and make stream from that array
+            return getHash(passwordStream);
         }
 
         // use your windows MD5 class from Cryptography provider and compute it
@@ -33,7 +32,7 @@ namespace SertService
 
         public string Encrypt(string value)
         {
-            return pinTypesHash(value);
+            return getPasswordHash(value);
         }
     }
 }
