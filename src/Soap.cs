@@ -155,12 +155,10 @@ namespace SertService
         [WebMethod]
         public int UpdateJpg(string key, string barcode, byte[] photo)
         {
-            int Size;
             string Query;
             try
             {
                 connection = new MySqlConnection("User Id=root;password=<db-password>;server=localhost;database=consul");
-                Size = photo.Length;
                 Query = "UPDATE anketa SET status =2,Region_mvd=900";
                 var sqlCommand = connection.CreateCommand();
                 if (key == "1")
@@ -170,7 +168,7 @@ namespace SertService
                 barcodeParameter.ParameterName = "barcode";
                 barcodeParameter.Value = barcode.ToString();
                 sqlCommand.Parameters.Add(barcodeParameter);
-                sqlCommand.Parameters.Add("photo", MySqlType.LongBlob, Size).Value = photo;
+                sqlCommand.Parameters.Add("photo", MySqlType.LongBlob, photo.Length).Value = photo;
                 sqlCommand.CommandText = Query;
                 connection.Open();
                 sqlCommand.ExecuteNonQuery();
@@ -193,18 +191,15 @@ namespace SertService
             try
             {
                 connection = new MySqlConnection("User Id=root;password=<db-password>;server=localhost;database=consul");
-                int Size = photo.Length;
-
-                string Query = query;
                 var sqlCommand = connection.CreateCommand();
-                Query += ",photo=:photo";
-                Query = Query + " WHERE barcode=:barcode";
+                query += ",photo=:photo";
+                query = query + " WHERE barcode=:barcode";
                 var barcodeParameter = sqlCommand.CreateParameter();
                 barcodeParameter.ParameterName = "barcode";
                 barcodeParameter.Value = barcode.ToString();
                 sqlCommand.Parameters.Add(barcodeParameter);
-                sqlCommand.Parameters.Add("photo", MySqlType.LongBlob, Size).Value = photo;
-                sqlCommand.CommandText = Query;
+                sqlCommand.Parameters.Add("photo", MySqlType.LongBlob, photo.Length).Value = photo;
+                sqlCommand.CommandText = query;
                 connection.Open();
                 sqlCommand.ExecuteNonQuery();
             }
